@@ -122,7 +122,7 @@ public class AssetManager
         }
     }
 
-    public static T LoadAsset<T>(string name) where T : Object
+    public static T GetAsset<T>(string name) where T : Object
     {
         return AssetBundle.LoadAsset<T>(name);
     }

@@ -220,7 +220,7 @@ public class ChainAoe : MonoBehaviour, IProjectile
         
         if (_owner && _owner.IsPlayer() && Skill != SkyheimItemData.ESkillType.None)
         {
-            _owner.RaiseSkill(Skill);
+            _owner.RaiseSkill((Skills.SkillType)Skill);
         }
     }
 

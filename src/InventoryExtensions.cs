@@ -15,7 +15,7 @@ public static class InventoryExtensions
     public static void RemovePrefabItem(this Inventory inventory, string name, int count)
     {
         // Looks the item up by prefab name, then removes by that item's shared name.
-        var itemData = inventory.GetItem(name);
+        var itemData = inventory.GetItem(name, -1, true);
         inventory.RemoveItem(itemData.m_shared.m_name, count);
     }
 

@@ -24,6 +24,8 @@ public class ManaBar : MonoBehaviour {
     [FormerlySerializedAs("m_manaBar2Slow")]
     GuiBar _manaBar2Slow;
 
+    public GameObject m_text;
+
     /// <summary>
     /// Extra width for the frame drawn around the fill.
     /// </summary>

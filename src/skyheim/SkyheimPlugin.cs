@@ -11,10 +11,13 @@ using UnityEngine;
 
 namespace skyheim
 {
+    public delegate void UpdateEvent(float dt);
+
     [BepInPlugin("skyheim", "Skyheim", "1.4.1")]
     public partial class SkyheimPlugin : BaseUnityPlugin
     {
         public static SkyheimPlugin Instance;
+        private Harmony _harmony;
 
 #pragma warning disable 0067
         public event UpdateEvent OnUpdate;
@@ -419,167 +422,5 @@ namespace skyheim
         private static readonly int _statusEffectBarkskin = "se_rune_barkskin".GetStableHashCode();
         private static readonly int _statusEffectWarmth = "se_rune_warmth".GetStableHashCode();
         private static readonly int _statusEffectWindfury = "se_rune_windfury".GetStableHashCode();
-    }
-
-    /// <summary>
-    /// Registry of the custom magic skills, keyed by the integer value of
-    /// SkyheimItemData.ESkillType.
-    /// </summary>
-    public class SkyheimSkills
-    {
-        private class SkillInfo
-        {
-            public string Name;
-            public Skills.SkillDef SkillDef;
-        }
-
-        private static readonly Dictionary<int, SkillInfo> s_skills = new();
-
-        public static void Create(Harmony harmony)
-        {
-            harmony.PatchAll(typeof(SkyheimSkills));
-
-            Register(SkyheimItemData.ESkillType.NatureMagic, "Nature magic", "Nature magic", AssetManager.GetAsset<Sprite>("skill_nature_magic"));
-            Register(SkyheimItemData.ESkillType.HolyMagic, "Holy magic", "Holy magic", AssetManager.GetAsset<Sprite>("skill_holy_magic"));
-            Register(SkyheimItemData.ESkillType.FireMagic, "Fire magic", "Fire magic", AssetManager.GetAsset<Sprite>("skill_fire_magic"));
-            Register(SkyheimItemData.ESkillType.FrostMagic, "Frost magic", "Frost magic", AssetManager.GetAsset<Sprite>("skill_frost_magic"));
-
-            var itemData = AssetManager.GetGameObjects<SkyheimItemData>();
-            foreach (var data in itemData)
-            {
-                // Each item gets its skill type, and so does the Aoe on its projectile, so area
-                // hits train the same skill.
-                SetSkillType(data);
-            }
-        }
-
-        private static void SetSkillType(SkyheimItemData itemData)
-        {
-            var component = itemData.GetComponent<ItemDrop>();
-            SetSkillType(component, itemData.SkillType);
-        }
-
-        private static void SetSkillType<T>(ItemDrop itemDrop, T skill_type) where T : IConvertible
-        {
-            // The enum's underlying integer becomes the game's SkillType value.
-            int skillId = Convert.ToInt32(skill_type);
-            itemDrop.m_itemData.m_shared.m_skillType = (Skills.SkillType)skillId;
-            var projectile = itemDrop.m_itemData.m_shared.m_attack.m_attackProjectile;
-            var aoe = projectile != null ? projectile.GetComponent<Aoe>() : null;
-            if (aoe != null)
-            {
-                aoe.m_skill = (Skills.SkillType)skillId;
-            }
-        }
-
-        private static void Register<T>(T id, string name, string description, Sprite icon, float increaseStep = 1f)
-            where T : IConvertible
-        {
-            var skillId = Convert.ToInt32(id);
-            var def = new Skills.SkillDef()
-            {
-                m_skill = (Skills.SkillType)skillId,
-                m_increseStep = increaseStep,
-                m_description = description,
-                m_icon = icon,
-            };
-
-            var info = new SkillInfo
-            {
-                Name = name,
-                SkillDef = def,
-            };
-
-            // Registering an id again replaces the earlier entry.
-            s_skills[skillId] = info;
-        }
-
-        private static Skills.SkillDef GetSkill(Skills.SkillType type)
-        {
-            // An unregistered type yields null.
-            s_skills.TryGetValue((int)type, out var i);
-            return i?.SkillDef;
-        }
-
-        private static Skills.SkillDef GetSkill(string name)
-        {
-            name = name.ToLower();
-            foreach (var s in s_skills.Values)
-            {
-                // Matches the enum name case-insensitively, not the display name: "naturemagic"
-                // finds NatureMagic, but "nature magic" does not.
-                if (((SkyheimItemData.ESkillType)s.SkillDef.m_skill).ToString().ToLower() == name)
-                {
-                    return s.SkillDef;
-                }
-            }
-            return null;
-        }
-
-        [HarmonyPatch(typeof(Skills), "GetSkillDef")]
-        [HarmonyPostfix]
-        protected static void Skills_GetSkillDef_Postfix(Skills __instance, Skills.SkillType type, ref Skills.SkillDef __result)
-        {
-            // Only fills in types the original lookup could not resolve.
-            if (__result != null)
-            {
-                return;
-            }
-            var skillDef = GetSkill((Skills.SkillType)type);
-            if (skillDef != null)
-            {
-                // The def is also added to this Skills instance, so the player's skill list
-                // includes it.
-                __instance.m_skills.Add(skillDef);
-                __result = skillDef;
-            }
-        }
-
-        [HarmonyPatch(typeof(Skills), "CheatRaiseSkill")]
-        [HarmonyPrefix]
-        protected static bool Skills_CheatRaiseSkill_Prefix(Skills __instance, string name, float value)
-        {
-            var def = GetSkill(name);
-            if (def != null)
-            {
-                var s = __instance.GetSkill(def.m_skill);
-                // The level stays within 0 to 100; 95 plus 10 gives 100.
-                s.m_level = Mathf.Clamp(s.m_level + (float)value, 0f, 100f);
-                if (__instance.m_useSkillCap)
-                {
-                    __instance.RebalanceSkills(def.m_skill);
-                }
-                string text = string.Format("Skill increased {0}: {1}", s.m_info.m_skill, (int)s.m_level);
-                __instance.m_player.Message(MessageHud.MessageType.TopLeft, text, 0, s.m_info.m_icon);
-                global::Console.instance.Print(string.Format("Skill {0} = {1}", name, s.m_level));
-                // Handled here, so the original cheat does not run. Unknown names fall through to
-                // it.
-                return false;
-            }
-            return true;
-        }
-
-        [HarmonyPatch(typeof(Skills), "CheatResetSkill")]
-        [HarmonyPrefix]
-        protected static bool Skills_CheatResetSkill_Prefix(Skills __instance, string name)
-        {
-            var def = GetSkill(name);
-            if (def != null)
-            {
-                __instance.ResetSkill(def.m_skill);
-                global::Console.instance.Print("Skill " + name + " reset");
-                return false;
-            }
-            return true;
-        }
-
-        [HarmonyPatch(typeof(Skills), "IsSkillValid")]
-        [HarmonyPostfix]
-        protected static void Skills_IsSkillValid_Postfix(Skills.SkillType type, ref bool __result)
-        {
-            // This only widens validity to registered custom skills; it never rejects a type the
-            // game accepts.
-            __result = __result || s_skills.ContainsKey((int)type);
-        }
     }
 }
