@@ -120,7 +120,7 @@ public static class StandInWorld
         {
             hammer, workbench, chest, greydwarf, player,
             Item("Wood", ItemType.Material, 50), Item("Stone", ItemType.Material, 50), Item("Resin", ItemType.Material, 50),
-            Item("Coins", ItemType.Material, 999), Item("ArmorBronzeChest", ItemType.Chest, 1, 8f),
+            Item("Coins", ItemType.Material, 999), Item("ArmorBronzeChest", ItemType.Chest, 1, 8f), Item("HelmetBronze", ItemType.Helmet, 1, 4f),
         };
     }
 }
