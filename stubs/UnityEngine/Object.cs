@@ -283,13 +283,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Collect(found, includeInactive);
+            Collect(found, includeInactive, true);
             return found.ToArray();
         }
 
-        private void Collect<T>(List<T> found, bool includeInactive)
+        // The object it is called on is always searched; its children only while active, unless asked.
+        private void Collect<T>(List<T> found, bool includeInactive, bool self = false)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!self && !includeInactive && !activeInHierarchy)
             {
                 return;
             }
