@@ -89,7 +89,7 @@ public static class StandInWorld
         return go;
     }
 
-    // The game's own content that the bundle names: tool, station, template piece, enemy, items, player.
+    // The game's own content that the bundle names: tool, station, template piece, enemy, items, player; and a melee weapon.
     private static GameObject[] VanillaPrefabs()
     {
         var workbench = Prefab("piece_workbench", typeof(ZNetView), typeof(Piece), typeof(CraftingStation), typeof(WearNTear));
@@ -101,6 +101,10 @@ public static class StandInWorld
         table.m_pieces.AddRange(new[] { workbench, chest });
         var hammer = Item("Hammer", ItemType.Tool);
         hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
+        var club = Item("Club", ItemType.OneHandedWeapon);
+        var clubShared = club.GetComponent<ItemDrop>().m_itemData.m_shared;
+        clubShared.m_damages.m_damage = 12f;
+        clubShared.m_skillType = Skills.SkillType.Clubs;
 
         var greydwarf = Prefab("Greydwarf", typeof(ZNetView), typeof(Character), typeof(CharacterDrop), typeof(CapsuleCollider));
         greydwarf.layer = LayerMask.NameToLayer("character");
@@ -118,7 +122,7 @@ public static class StandInWorld
 
         return new[]
         {
-            hammer, workbench, chest, greydwarf, player,
+            hammer, club, workbench, chest, greydwarf, player,
             Item("Wood", ItemType.Material, 50), Item("Stone", ItemType.Material, 50), Item("Resin", ItemType.Material, 50),
             Item("Coins", ItemType.Material, 999), Item("ArmorBronzeChest", ItemType.Chest, 1, 8f), Item("HelmetBronze", ItemType.Helmet, 1, 4f),
         };
