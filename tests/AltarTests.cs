@@ -174,6 +174,19 @@ public class AltarTests
     }
 
     [Fact]
+    public void AltarWakingAgainReadsTheRunningImbueFromItsZdo()
+    {
+        using var host = new PluginHost();
+        var altar = Imbue("ArmorBronzeChest", 5, 10f);
+        var zdo = altar.GetComponent<ZNetView>().GetZDO();
+        Object.Destroy(altar.gameObject);
+        var again = ZNetScene.instance.CreateObject(zdo).GetComponent<SkyheimAltar>();
+        Assert.True(again.Processing);
+        Assert.True(Effect(again));
+        Assert.InRange(again.TimeRemaining, 19f, 21f);
+    }
+
+    [Fact]
     public void OpenChestIsDeniedToOthersAndClosesWhenThePlayerWalksAway()
     {
         using var host = new PluginHost();

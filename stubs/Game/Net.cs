@@ -34,6 +34,7 @@ public class ZDO
     public ZDOID m_uid;
     public Vector3 m_position;
     public long m_owner;
+    public int m_prefab;
     private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
     public void Set(string name, float value) => m_values[name] = value;
@@ -126,6 +127,7 @@ public class ZDOMan : MonoBehaviour
 public class ZNetView : MonoBehaviour
 {
     public const long Everybody = 0;
+    public static ZDO m_initZDO;
     private ZDO m_zdo;
     private readonly Dictionary<string, Delegate> m_functions = new Dictionary<string, Delegate>();
 
@@ -135,7 +137,9 @@ public class ZNetView : MonoBehaviour
         {
             return;
         }
-        m_zdo = ZDOMan.instance.CreateNewZDO(transform.position);
+        m_zdo = m_initZDO ?? ZDOMan.instance.CreateNewZDO(transform.position);
+        m_initZDO = null;
+        m_zdo.m_prefab = gameObject.name.Replace("(Clone)", "").GetStableHashCode();
         if (ZNetScene.instance)
         {
             ZNetScene.instance.m_instances[m_zdo.m_uid] = this;
@@ -147,10 +151,6 @@ public class ZNetView : MonoBehaviour
         if (m_zdo != null && ZNetScene.instance)
         {
             ZNetScene.instance.m_instances.Remove(m_zdo.m_uid);
-        }
-        if (m_zdo != null && ZDOMan.instance)
-        {
-            ZDOMan.instance.DestroyZDO(m_zdo);
         }
     }
 
@@ -204,6 +204,21 @@ public class ZNetScene : MonoBehaviour
     public GameObject GetPrefab(int hash) => m_namedPrefabs.TryGetValue(hash, out var prefab) ? prefab : null;
     public GameObject FindInstance(ZDOID id) => m_instances.TryGetValue(id, out var view) && view ? view.gameObject : null;
 
-    // The object's ZDO goes with it (ZNetView.OnDestroy).
-    public void Destroy(GameObject go) => Object.Destroy(go);
+    // The object's ZDO goes with it; an object merely unloaded (Object.Destroy) keeps its ZDO.
+    public void Destroy(GameObject go)
+    {
+        var view = go.GetComponent<ZNetView>();
+        if (view && view.GetZDO() != null)
+        {
+            ZDOMan.instance.DestroyZDO(view.GetZDO());
+        }
+        Object.Destroy(go);
+    }
+
+    // The object of a ZDO that is not loaded comes back from its prefab, as when its area loads again.
+    public GameObject CreateObject(ZDO zdo)
+    {
+        ZNetView.m_initZDO = zdo;
+        return Object.Instantiate(GetPrefab(zdo.m_prefab), zdo.m_position, Quaternion.identity);
+    }
 }
