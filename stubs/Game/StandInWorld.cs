@@ -102,7 +102,7 @@ public static class StandInWorld
         var hammer = Item("Hammer", ItemType.Tool);
         hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
 
-        var greydwarf = Prefab("Greydwarf", typeof(ZNetView), typeof(Character), typeof(CharacterDrop), typeof(CapsuleCollider));
+        var greydwarf = Prefab("Greydwarf", typeof(ZNetView), typeof(Humanoid), typeof(CharacterDrop), typeof(CapsuleCollider));
         greydwarf.layer = LayerMask.NameToLayer("character");
         greydwarf.GetComponent<Character>().m_name = "$enemy_greydwarf";
 
