@@ -106,7 +106,7 @@ public static class StandInWorld
         clubShared.m_damages.m_damage = 12f;
         clubShared.m_skillType = Skills.SkillType.Clubs;
 
-        var greydwarf = Prefab("Greydwarf", typeof(ZNetView), typeof(Character), typeof(CharacterDrop), typeof(CapsuleCollider));
+        var greydwarf = Prefab("Greydwarf", typeof(ZNetView), typeof(Humanoid), typeof(CharacterDrop), typeof(CapsuleCollider));
         greydwarf.layer = LayerMask.NameToLayer("character");
         greydwarf.GetComponent<Character>().m_name = "$enemy_greydwarf";
 
