@@ -46,9 +46,7 @@ public class Character : MonoBehaviour, IDestructible
     public Vector3 GetCenterPoint() => TryGetComponent(out Collider collider) ? collider.bounds.center : transform.position + Vector3.up;
     public Vector3 GetAimDir(Vector3 fromPoint) => m_lookDir;
     public Quaternion GetLookYaw() => Quaternion.LookRotation(new Vector3(m_lookDir.x, 0f, m_lookDir.z));
-    public void SetLookDir(Vector3 dir) => m_lookDir = dir.normalized;
     public float GetHealth() => m_hp;
-    public float GetMaxHealth() => m_health;
     public void SetHealth(float health) => m_hp = Mathf.Clamp(health, 0f, m_health);
     public void Heal(float hp, bool showText = true) => SetHealth(m_hp + hp);
 

@@ -136,7 +136,6 @@ public class SEMan
 
     public SEMan(Character character) => m_character = character;
 
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
     public StatusEffect GetStatusEffect(int nameHash) => m_statusEffects.Find(x => x.NameHash() == nameHash);
     public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;
 

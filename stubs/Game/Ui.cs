@@ -48,7 +48,6 @@ public class InventoryGui : MonoBehaviour
         }
     }
 
-    public bool IsVisible() => m_visible;
     public bool IsContainerOpen() => m_currentContainer;
 
     public void Show(Container container, int activeGroup = 1)

@@ -122,7 +122,7 @@ namespace UnityEngine
                 }
                 foreach (var (target, fields, prefab) in bundle.m_pending)
                 {
-                    bundle.Fill(target, fields, prefab, 0);
+                    bundle.Fill(target, fields, prefab);
                 }
             }
             foreach (var receiver in bundle.m_pending.Select(x => x.target).OfType<ISerializationCallbackReceiver>())
@@ -235,7 +235,7 @@ namespace UnityEngine
             return element.TryGetProperty(name, out var items) ? items.EnumerateArray() : Enumerable.Empty<JsonElement>();
         }
 
-        private void Fill(object target, JsonElement fields, GameObject prefab, int depth)
+        private void Fill(object target, JsonElement fields, GameObject prefab)
         {
             var type = target.GetType();
             foreach (var property in fields.EnumerateObject())
@@ -247,7 +247,7 @@ namespace UnityEngine
                 }
                 var field = Serializer.Fields(type).FirstOrDefault(f => f.Name == property.Name)
                     ?? throw new InvalidDataException($"{type.Name} has no serialized field {property.Name}");
-                field.SetValue(target, Read(property.Value, field.FieldType, field.GetValue(target), prefab, depth));
+                field.SetValue(target, Read(property.Value, field.FieldType, field.GetValue(target), prefab));
             }
         }
 
@@ -264,7 +264,7 @@ namespace UnityEngine
             }
         }
 
-        private object Read(JsonElement value, Type type, object existing, GameObject prefab, int depth)
+        private object Read(JsonElement value, Type type, object existing, GameObject prefab)
         {
             if (value.ValueKind == JsonValueKind.Null)
             {
@@ -295,7 +295,7 @@ namespace UnityEngine
             if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
             {
                 var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                var items = value.EnumerateArray().Select(x => Read(x, elementType, null, prefab, depth)).ToList();
+                var items = value.EnumerateArray().Select(x => Read(x, elementType, null, prefab)).ToList();
                 var array = Array.CreateInstance(elementType, items.Count);
                 for (int i = 0; i < items.Count; i++)
                 {
@@ -304,7 +304,7 @@ namespace UnityEngine
                 return type.IsArray ? array : Activator.CreateInstance(type, array);
             }
             var instance = existing ?? Serializer.New(type);
-            Fill(instance, value, prefab, depth + 1);
+            Fill(instance, value, prefab);
             return instance;
         }
 

@@ -150,14 +150,11 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
         public static void Log(object message) => System.Console.WriteLine(message);
-        public static void LogWarning(object message) => System.Console.Error.WriteLine(message);
-        public static void LogError(object message) => System.Console.Error.WriteLine(message);
         public static void LogException(Exception exception) => System.Console.Error.WriteLine(exception);
     }
 
@@ -177,8 +174,9 @@ namespace UnityEngine
             Time.deltaTime = dt;
             Time.fixedDeltaTime = dt;
             Time.time += dt;
-            Time.frameCount++;
-            foreach (var mb in Live())
+            // What is live when the frame starts; what wakes during it waits for the next frame.
+            var live = Live();
+            foreach (var mb in live)
             {
                 if (!mb.m_started && mb.m_onEnableCalled)
                 {
@@ -186,9 +184,9 @@ namespace UnityEngine
                     Messages.Send(mb, "Start");
                 }
             }
-            Send("FixedUpdate");
-            Send("Update");
-            foreach (var mb in Live())
+            Send(live, "FixedUpdate");
+            Send(live, "Update");
+            foreach (var mb in live)
             {
                 foreach (var coroutine in mb.m_coroutines.ToArray())
                 {
@@ -198,12 +196,12 @@ namespace UnityEngine
                     }
                 }
             }
-            Send("LateUpdate");
+            Send(live, "LateUpdate");
         }
 
-        private static void Send(string message)
+        private static void Send(List<MonoBehaviour> live, string message)
         {
-            foreach (var mb in Live())
+            foreach (var mb in live)
             {
                 if (mb.m_started && mb.m_onEnableCalled && !mb.m_destroyed)
                 {
@@ -227,7 +225,6 @@ namespace UnityEngine
             GameObject.s_scene.Clear();
             Time.time = 0;
             Time.deltaTime = 0;
-            Time.frameCount = 0;
         }
     }
 }

@@ -36,7 +36,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Vector2> m_offsets = new Dictionary<string, Vector2>();
         public void SetTextureOffset(string name, Vector2 value) => m_offsets[name] = value;
-        public Vector2 GetTextureOffset(string name) => m_offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
     }
 
     public class Renderer : Component
@@ -70,12 +69,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
-        public float speed = 1f;
         public void SetBool(string name, bool value) => m_parameters[name] = value;
-        public bool GetBool(string name) => m_parameters.TryGetValue(name, out var v) && (bool)v;
-        public void SetFloat(string name, float value) => m_parameters[name] = value;
-        public float GetFloat(string name) => m_parameters.TryGetValue(name, out var v) ? (float)v : 0f;
-        public void SetTrigger(string name) => m_parameters[name] = true;
     }
 }
 

@@ -31,7 +31,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().Name})";
-        public int GetInstanceID() => base.GetHashCode();
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false, default, default);
@@ -62,16 +61,20 @@ namespace UnityEngine
                     Serializer.CopyFields(from, pair.Value, map);
                 }
             }
-            if (parent != null)
-            {
-                root.transform.SetParent(parent, false);
-            }
             if (place)
             {
                 root.transform.position = position;
                 root.transform.rotation = rotation;
             }
-            root.Enter(parent == null || parent.gameObject.m_inScene);
+            // Placed before it wakes; under a parent it takes the parent's scene (SetParent wakes it there).
+            if (parent == null)
+            {
+                root.Enter(true);
+            }
+            else
+            {
+                root.transform.SetParent(parent, place);
+            }
             return original is Component ? (T)map[original] : (T)(Object)root;
         }
 
@@ -100,7 +103,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) => DestroyImmediate(obj);
-        public static void Destroy(Object obj, float t) => DestroyImmediate(obj);
 
         public static void DestroyImmediate(Object obj)
         {
@@ -119,8 +121,6 @@ namespace UnityEngine
             }
             obj.m_destroyed = true;
         }
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -270,7 +270,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
 
         public bool TryGetComponent<T>(out T component)
         {
@@ -325,7 +324,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -359,8 +357,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && m_gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -375,8 +371,6 @@ namespace UnityEngine
             coroutine.Step(this);
             return coroutine;
         }
-
-        public void StopAllCoroutines() => m_coroutines.Clear();
     }
 
     public class ScriptableObject : Object
@@ -395,8 +389,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => m_parent; set => SetParent(value); }
-        public Transform root => m_parent == null ? this : m_parent.root;
-        public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
         public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();
 

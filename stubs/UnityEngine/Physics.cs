@@ -14,7 +14,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger;
         public Vector3 center;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>Distance from a point to this collider's surface; 0 or less inside.</summary>
         internal abstract float Distance(Vector3 point);
@@ -61,13 +60,6 @@ namespace UnityEngine
         public override Bounds bounds => new Bounds(WorldCenter, new Vector3(radius * 2, height, radius * 2));
     }
 
-    public class Rigidbody : Component
-    {
-        public Vector3 velocity;
-        public bool isKinematic;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point;
@@ -86,7 +78,6 @@ namespace UnityEngine
         };
 
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_layers, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_layers.Length ? s_layers[layer] : "";
 
         public static int GetMask(params string[] layerNames)
         {
