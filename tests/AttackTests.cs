@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static PluginHost;
 
 // A weapon hook that refuses every trigger and counts the stops it is told of.
 public class RefuseTrigger : SkyheimAttack
@@ -14,16 +15,6 @@ public class AttackTests
 {
     private static Player P => Player.m_localPlayer;
 
-    // The bundle's weapon at a quality, put in the hand of the player (or of a creature).
-    internal static ItemDrop.ItemData Equip(string name, int quality = 1, Humanoid who = null)
-    {
-        who ??= P;
-        var item = who.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(name), 1);
-        item.m_quality = quality;
-        who.EquipItem(item);
-        return item;
-    }
-
     // A projectile weapon whose drop prefab carries the refusing hook.
     internal static (ItemDrop.ItemData, RefuseTrigger) Refusing(float cooldown)
     {
@@ -34,13 +25,6 @@ public class AttackTests
         staff.m_shared.m_attack = new Attack { m_attackType = Attack.AttackType.Projectile, m_attackProjectile = new GameObject("bolt") };
         go.AddComponent<SkyheimItemData>().Cooldown = cooldown;
         return (staff, go.AddComponent<RefuseTrigger>());
-    }
-
-    internal static Humanoid Spawn(float x, float z, Character.Faction faction = Character.Faction.ForestMonsters)
-    {
-        var creature = Object.Instantiate(ZNetScene.instance.GetPrefab("Greydwarf"), new Vector3(x, 0, z), Quaternion.identity).GetComponent<Humanoid>();
-        creature.m_faction = faction;
-        return creature;
     }
 
     private static Transform[] Clones(string name) => Object.FindObjectsOfType<Transform>().Where(x => x.name == name + "(Clone)").ToArray();

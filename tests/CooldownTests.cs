@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static PluginHost;
 
 public class CooldownTests
 {
@@ -11,7 +12,7 @@ public class CooldownTests
     public void UsedWeaponIsRefusedUntilItsCooldownRunsDown()
     {
         using var host = new PluginHost();
-        var blink = AttackTests.Equip("sh_staff_blink");
+        var blink = Equip("sh_staff_blink");
         var other = P.GetInventory().AddItem(blink.m_dropPrefab, 1);
         Assert.True(P.StartAttack());
         PluginHost.RunFrames(255);
@@ -43,7 +44,7 @@ public class CooldownTests
     {
         using var host = new PluginHost();
         var inventory = P.GetInventory();
-        var blink = AttackTests.Equip("sh_staff_blink");
+        var blink = Equip("sh_staff_blink");
         inventory.MoveItemToThis(inventory, blink, 2, 1);
         inventory.MoveItemToThis(inventory, inventory.AddItem(blink.m_dropPrefab, 1), 3, 0);
         InventoryGui.instance.Show(null);
@@ -66,10 +67,10 @@ public class CooldownTests
     public void LongCooldownsAreKeptThroughSaveAndLoadShortOnesAreNot()
     {
         using var host = new PluginHost();
-        var invigorate = AttackTests.Equip("sh_rune_invigorate");
+        var invigorate = Equip("sh_rune_invigorate");
         P.StartAttack();
         PluginHost.RunFrames(55);
-        var recall = AttackTests.Equip("sh_rune_recall");
+        var recall = Equip("sh_rune_recall");
         P.StartAttack();
         PluginHost.RunFrames(55);
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static PluginHost;
 
 public class StatusEffectTests
 {
@@ -13,18 +14,6 @@ public class StatusEffectTests
     private static StatusEffect Add(Character character, string name, int level = 1, float skill = 0f)
     {
         return character.GetSEMan().AddStatusEffect(ObjectDB.instance.GetStatusEffect(Hash(name)), true, level, skill);
-    }
-
-    private static ItemDrop.ItemData Equip(string name)
-    {
-        var item = Me.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(name), 1);
-        Me.EquipItem(item);
-        return item;
-    }
-
-    private static Character Greydwarf(Vector3 position)
-    {
-        return Object.Instantiate(ZNetScene.instance.GetPrefab("Greydwarf"), position, Quaternion.identity).GetComponent<Character>();
     }
 
     private static int WindfuryEffects() => Object.FindObjectsOfType<ZNetView>().Count(x => x.name.StartsWith("sh_vfx_windfury"));
@@ -51,7 +40,7 @@ public class StatusEffectTests
         Assert.Equal(75f, Me.GetStamina());
 
         Me.m_maxStamina = 60f;
-        var dwarf = Greydwarf(Vector3.forward);
+        var dwarf = Spawn(0, 1);
         var se = (SE_Barkskin)Add(dwarf, "se_rune_barkskin", 3);
         Assert.Equal(15f, se.ArmorModifier);
         Assert.Same(dwarf.transform, se.m_startEffectInstances.Single().transform.parent);
@@ -80,7 +69,7 @@ public class StatusEffectTests
         Equip("Club");
         var se = Add(Me, "se_rune_windfury", 5);
         Assert.EndsWith("<color=orange>45%</color> chance to strike again", L(se.GetTooltipString()));
-        var dwarf = Greydwarf(Vector3.forward);
+        var dwarf = Spawn(0, 1);
         var damage = new List<float>();
         for (int i = 0; i < 20; i++)
         {
@@ -102,7 +91,7 @@ public class StatusEffectTests
         Random.InitState(7);
         var staff = Equip("sh_staff_fire");
         Add(Me, "se_rune_windfury", 5);
-        var dwarf = Greydwarf(new Vector3(0f, 0f, 10f));
+        var dwarf = Spawn(0, 10);
         Me.StartAttack();
         PluginHost.RunFrames(15);
         var hit = staff.m_lastProjectile.GetComponent<Projectile>().m_hitData;
@@ -119,7 +108,7 @@ public class StatusEffectTests
     public void FrozenHoldsItsCharacterStill()
     {
         using var host = new PluginHost();
-        var dwarf = Greydwarf(new Vector3(3f, 0f, 3f));
+        var dwarf = Spawn(3, 3);
         dwarf.GetComponent<CapsuleCollider>().center = Vector3.up;
         var se = Add(dwarf, "se_frozen");
         var effect = se.m_startEffectInstances.Single();
@@ -146,7 +135,7 @@ public class StatusEffectTests
     {
         using var host = new PluginHost();
         EnvMan.instance.m_raining = true;
-        Add(Greydwarf(Vector3.forward), "se_rune_warmth");
+        Add(Spawn(0, 1), "se_rune_warmth");
         PluginHost.RunFrames(5);
         Assert.True(Me.GetSEMan().HaveStatusEffect(Hash("Wet")));
     }
@@ -155,7 +144,7 @@ public class StatusEffectTests
     public void WetRunsOutElevenTimesAsFastUnderWarmth()
     {
         using var host = new PluginHost();
-        var dwarf = Greydwarf(Vector3.forward);
+        var dwarf = Spawn(0, 1);
         dwarf.GetSEMan().AddStatusEffect(Hash("Wet"), true);
         Add(dwarf, "se_rune_warmth");
         PluginHost.RunFrames(250);
@@ -168,7 +157,7 @@ public class StatusEffectTests
     public void HitWithAStatusEffectAppliesItFresh()
     {
         using var host = new PluginHost();
-        var dwarf = Greydwarf(Vector3.forward);
+        var dwarf = Spawn(0, 1);
         var hit = new HitData { m_statusEffectHash = Hash("se_frozen"), m_itemLevel = 1 };
         hit.SetAttacker(Me);
         dwarf.Damage(hit);
