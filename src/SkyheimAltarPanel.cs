@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Linq.Expressions;
 using HarmonyLib;
 using skyheim;
@@ -194,7 +195,7 @@ public class SkyheimAltarPanel: MonoBehaviour {
         Instance = ui.GetComponent<SkyheimAltarPanel>();
 
         UIGroupHandler groupHandler = ui.GetComponent<UIGroupHandler>();
-        __instance.m_uiGroups.AddItem(groupHandler);
+        __instance.m_uiGroups = __instance.m_uiGroups.AddItem(groupHandler).ToArray();
 
         s_inventoryElement = __instance.m_containerGrid.m_elementPrefab;
 

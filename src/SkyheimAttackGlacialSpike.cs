@@ -11,9 +11,9 @@ public class SkyheimAttackGlacialSpike : SkyheimAttack
 
     public override bool OnAttackStart(Attack attack, Player player, ItemDrop.ItemData weapon)
     {
-        // Bursts scale with quality and are written into the shared attack data. With the
+        // Bursts scale with quality and are written into the running attack. With the
         // defaults, quality 1 fires 3 and quality 3 fires 5.
-        weapon.m_shared.m_attack.m_projectileBursts = _baseProjectileBursts + _projectileBurstPerQuality * (weapon.m_quality - 1);
+        attack.m_projectileBursts = _baseProjectileBursts + _projectileBurstPerQuality * (weapon.m_quality - 1);
         return true;
     }
 

@@ -60,6 +60,7 @@ public class AltarTests
     {
         using var host = new PluginHost();
         var player = Player.m_localPlayer;
+        Assert.Contains(Panel.GetComponent<UIGroupHandler>(), InventoryGui.instance.m_uiGroups);
         var altar = Place("ArmorBronzeChest", 5);
         Open(altar);
         Assert.True(Panel.gameObject.activeInHierarchy);

@@ -98,11 +98,8 @@ public class AttackTests
     public void GlacialSpikeFiresAllItsBurstsWithOffsetsAndEffects()
     {
         using var host = new PluginHost();
-        var staff = Equip("sh_staff_frost", 4);
-        // The start writes the bursts into the weapon's shared attack, after the attack was copied: the next use fires them.
-        P.StartAttack();
-        PluginHost.RunFrames(55);
-        Assert.Equal(6, staff.m_shared.m_attack.m_projectileBursts);
+        Equip("sh_staff_frost", 4);
+        // The start writes the bursts into the running attack: the first use fires 3 + 1 per quality above 1.
         int before = Clones("sh_glacial_spike").Length;
         Random.InitState(1);
         P.StartAttack();
@@ -111,6 +108,12 @@ public class AttackTests
         Assert.Equal(6, offsets.Distinct().Count());
         Assert.All(offsets, x => Assert.InRange(x, -1f, 1f));
         Assert.Equal(before + 6, Clones("sh_vfx_frost").Length);
+        // A staff of another quality fires its own count on its first use.
+        Equip("sh_staff_frost", 2);
+        before = Clones("sh_glacial_spike").Length;
+        P.StartAttack();
+        PluginHost.RunFrames(55);
+        Assert.Equal(before + 4, Clones("sh_glacial_spike").Length);
     }
 
     [Fact]
