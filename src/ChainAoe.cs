@@ -136,7 +136,9 @@ public class ChainAoe : MonoBehaviour, IProjectile
         for (int i = 0; i < _targets.Count; i++)
         {
             _hitIndex = i;
-            ImpactEffects.Create(_colliders[i].bounds.center, Quaternion.identity, null, 1f);
+            // A target destroyed meanwhile gets no impact effect.
+            if (_colliders[i] != null)
+                ImpactEffects.Create(_colliders[i].bounds.center, Quaternion.identity, null, 1f);
             // Realtime wait, so the pacing does not follow the time scale.
             yield return new WaitForSecondsRealtime(HitDelay);
         }
@@ -152,6 +154,9 @@ public class ChainAoe : MonoBehaviour, IProjectile
             
             GameObject other = _targets[i];
             Collider collider = _colliders[i];
+            // A target that died or was destroyed during the delay is skipped.
+            if (other == null || collider == null)
+                continue;
             IDestructible destructible = other.GetComponent<IDestructible>();
             
             Vector3 point = collider.transform.position;

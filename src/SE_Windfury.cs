@@ -34,7 +34,7 @@ public class SE_Windfury : StatusEffect {
     public override string GetTooltipString()
     {
         // Shown as a whole percent: 0.25 shows as 25.
-        float totalProc = (Mathf.CeilToInt(_currentProcChance * 100));
+        float totalProc = (Mathf.Round(_currentProcChance * 100));
         string detailedDesc = $"{SkyheimPlugin.L("$sh_se_rune_windfury_desc_detailed", totalProc)}";
         return m_tooltip + "\n" + detailedDesc;
     }

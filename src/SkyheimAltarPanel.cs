@@ -254,9 +254,12 @@ public class SkyheimAltarPanel: MonoBehaviour {
 
     protected void OnDisable()
     {
-        // Releasing the chest here lets the altar see the close and start a run.
-        _altar.OnProcessComplete = null;
-        _container.SetInUse(false);
+        // Releasing the chest here lets the altar see the close and start a run. Before the first
+        // Show there is no altar or chest to release.
+        if (_altar != null) {
+            _altar.OnProcessComplete = null;
+            _container.SetInUse(false);
+        }
         gameObject.SetActive(false);
     }
 

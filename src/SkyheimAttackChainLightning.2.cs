@@ -6,7 +6,7 @@ public class SkyheimAttackChainLightning : SkyheimAttack
 {
     /// <summary>
     /// Holds the target picked at attack start until the projectile for that same attack is fired;
-    /// entries are removed only when a non-null target is consumed.
+    /// the entry is removed then, even if its target is gone.
     /// </summary>
     private readonly Dictionary<Attack, GameObject> _targets = new Dictionary<Attack, GameObject>();
 
@@ -61,9 +61,9 @@ public class SkyheimAttackChainLightning : SkyheimAttack
     public override void OnProjectileFired(Player player, Attack attack, IProjectile projectile)
     {
         _targets.TryGetValue(attack, out var targetObj);
+        _targets.Remove(attack);
         if (targetObj != null)
         {
-            _targets.Remove(attack);
             // The stored target is dropped even if the fired projectile is not a ChainAoe.
             if (projectile is ChainAoe chainAoe)
             {

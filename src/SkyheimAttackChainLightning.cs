@@ -5,8 +5,8 @@ public class SkyheimAttackChainLightning : SkyheimAttack
 {
     public float Range = 25;
     /// <summary>
-    /// Holds the target chosen at attack start until the projectile fires. An entry is removed only
-    /// when a fired projectile finds it.
+    /// Holds the target chosen at attack start until the projectile fires. The entry is removed when
+    /// the projectile fires, even if its target is gone.
     /// </summary>
     private readonly Dictionary<Attack, GameObject> _targets = new Dictionary<Attack, GameObject>();
 
@@ -62,9 +62,9 @@ public class SkyheimAttackChainLightning : SkyheimAttack
     {
         // TryGetValue leaves target null when there is no entry, which skips the trigger.
         _targets.TryGetValue(attack, out var target);
+        _targets.Remove(attack);
         if (target != null)
         {
-            _targets.Remove(attack);
             if (projectile is ChainAoe chainPiercingProjectile)
             {
                 chainPiercingProjectile.Trigger(target);

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 
@@ -44,12 +45,23 @@ public class SkyheimItemData : MonoBehaviour
     public bool Beneficial;
 
     /// <summary>
-    /// Rewrites the shared description as the localized base text. A cooldown line and an eitr
-    /// drain line are added only when those values are above zero.
+    /// Shared data whose description has been rewritten, so that instances sharing one are not
+    /// appended to again. Keys are held weakly.
+    /// </summary>
+    static readonly ConditionalWeakTable<ItemDrop.ItemData.SharedData, object> s_described = new ConditionalWeakTable<ItemDrop.ItemData.SharedData, object>();
+
+    /// <summary>
+    /// Rewrites the shared description as the localized base text, once per shared data. A
+    /// cooldown line and an eitr drain line are added only when those values are above zero.
     /// </summary>
     protected void Awake()
     {
         var item = GetComponent<ItemDrop>();
+        if (s_described.TryGetValue(item.m_itemData.m_shared, out _))
+        {
+            return;
+        }
+        s_described.Add(item.m_itemData.m_shared, null);
         var description = new StringBuilder();
         description.AppendLine(skyheim.SkyheimPlugin.L(item.m_itemData.m_shared.m_description));
         if (Cooldown > 0)

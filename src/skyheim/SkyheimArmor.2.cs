@@ -95,9 +95,13 @@ namespace skyheim
         [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetArmor), new []{typeof(int), typeof(float)}), HarmonyPostfix]
         public static void ItemDrop_GetArmor_Postfix(ItemDrop.ItemData __instance, ref float __result)
         {
+            if (!__instance.m_customData.ContainsKey("sh_mod_armor"))
+            {
+                return;
+            }
             var armorMod = CommonUtils.Get(__instance.m_customData, "sh_mod_armor", 0.0f);
             // sh_mod_armor is a fractional cut: 0.25 on 40 armor gives 30. The result is rounded
-            // and never below 1.
+            // and never below 1; items without it keep their armor.
             __result = Mathf.Round(Mathf.Max(1.0f, __result - (__result * armorMod)));
         }
         

@@ -96,7 +96,11 @@ namespace skyheim
         public static void ItemDrop_GetArmor_Postfix(ItemDrop.ItemData __instance, ref float __result)
         {
             // sh_mod_armor is the fraction of armor taken away. For example, 20 with 0.25 becomes
-            // 15. The result is rounded and never below 1.
+            // 15. The result is rounded and never below 1. Items without it keep their armor.
+            if (!__instance.m_customData.ContainsKey("sh_mod_armor"))
+            {
+                return;
+            }
             float modArmor = CommonUtils.Get(__instance.m_customData, "sh_mod_armor", 0f);
             __result = Mathf.Round(Mathf.Max(1, __result - __result * modArmor));
         }

@@ -48,7 +48,7 @@ namespace skyheim
         {
             // Removes every patch made through this Harmony instance, including those applied by
             // the subsystems.
-            _harmony?.UnpatchAll();
+            _harmony?.UnpatchAll(_harmony.Id);
         }
 
         private void ApplyDropModifiers()

@@ -62,7 +62,7 @@ namespace skyheim
 
         protected void OnDestroy()
         {
-            _harmony?.UnpatchAll();
+            _harmony?.UnpatchAll(_harmony.Id);
         }
 
         private void OnSceneAwake(ZNetScene a)
