@@ -206,11 +206,11 @@ public class AssetManager
     public static void ZNetScene_Awake_Postfix(ZNetScene __instance)
     {
         IEnumerable<ZNetView> prefabs = AssetManager.GetGameObjects<ZNetView>();
-        foreach (ZNetView kv in prefabs)
+        foreach (ZNetView prefab in prefabs)
         {
             // Keyed by stable name hash; Add throws if a prefab with the same name is registered
             // already.
-            __instance.m_namedPrefabs.Add(kv.name.GetStableHashCode(), kv.gameObject);
+            __instance.m_namedPrefabs.Add(prefab.name.GetStableHashCode(), prefab.gameObject);
         }
 
         // Pieces are registered after the prefabs so that the tool and template names can resolve.

@@ -229,20 +229,20 @@ public class ChainAoe : MonoBehaviour, IProjectile
         }
     }
 
-    public bool IsValidTarget(Character owner, GameObject gameObject)
+    public bool IsValidTarget(Character owner, GameObject target)
     {
         IDestructible destructible;
-        if (!gameObject.TryGetComponent(out destructible))
+        if (!target.TryGetComponent(out destructible))
             return false;
 
         // Excludes targets already in the chain, so the chain cannot bounce back and forth.
-        if (_targets.Contains(gameObject))
+        if (_targets.Contains(target))
             return false;
         // A network view is required, because targets are sent by ZDOID.
-        if (!gameObject.GetComponent<ZNetView>())
+        if (!target.GetComponent<ZNetView>())
             return false;
         
-        Character character = gameObject.GetComponent<Character>();
+        Character character = target.GetComponent<Character>();
         if (character != null)
         {
             if (!HitFlags.HasFlag(EHitFlags.Characters))
@@ -266,9 +266,9 @@ public class ChainAoe : MonoBehaviour, IProjectile
     private void RPC_Trigger(long playerId, ZPackage data)
     {
         ZDOID senderID = data.ReadZDOID();
-        GameObject m_OwnerGO = ZNetScene.instance.FindInstance(senderID);
+        GameObject ownerGO = ZNetScene.instance.FindInstance(senderID);
         // Every peer resolves the owner itself; if the owner is not loaded here, no effect plays.
-        _owner = m_OwnerGO ? m_OwnerGO.GetComponent<Character>() : null;
+        _owner = ownerGO ? ownerGO.GetComponent<Character>() : null;
         if (_owner == null)
             return;
         if (!string.IsNullOrEmpty(OriginJoint))

@@ -25,13 +25,13 @@ public class SE_Heal : SE_Stats {
     {
         // One factor scales both the duration and the heal per tick. At skill 50 with 0.01 it is
         // 1.5: a 4s base lasts 6s, and 40 base health heals 60 in total at item level 1.
-        float burn = 1 + _durationPerSkill * skillLevel;
-        m_healthOverTimeDuration = _baseDuration * burn;
+        float durationMult = 1 + _durationPerSkill * skillLevel;
+        m_healthOverTimeDuration = _baseDuration * durationMult;
         m_ttl = m_healthOverTimeDuration;
         // The tick count can be fractional, because the duration need not divide evenly by the
         // interval.
         m_healthOverTimeTicks = m_healthOverTimeDuration / m_healthOverTimeInterval;
-        m_healthOverTimeTickHP = ((_baseHealth + _healthPerQuality * (itemLevel - 1)) / m_healthOverTimeTicks) * burn;
+        m_healthOverTimeTickHP = ((_baseHealth + _healthPerQuality * (itemLevel - 1)) / m_healthOverTimeTicks) * durationMult;
         base.SetLevel(itemLevel, skillLevel);
     }
 

@@ -144,10 +144,10 @@ public class SkyheimAltarPanel: MonoBehaviour {
             element.m_icon.color = Color.white;
 
             // The durability bar appears only on items that are worn.
-            bool listDurability = item.m_shared.m_useDurability && (item.m_durability < item.GetMaxDurability());
+            bool showDurability = item.m_shared.m_useDurability && (item.m_durability < item.GetMaxDurability());
 
-            element.m_durability.gameObject.SetActive(listDurability);
-            if (listDurability) {
+            element.m_durability.gameObject.SetActive(showDurability);
+            if (showDurability) {
                 if (item.m_durability <= 0) {
                     element.m_durability.SetValue(1f);
                     // Broken items flash red, switching roughly every 0.31s.
@@ -223,8 +223,8 @@ public class SkyheimAltarPanel: MonoBehaviour {
 
     private void OnLeftClick(UIInputHandler clickHandler)
     {
-        GameObject gameObject = clickHandler.gameObject;
-        Vector2i buttonPos = GetButtonPos(gameObject);
+        GameObject button = clickHandler.gameObject;
+        Vector2i buttonPos = GetButtonPos(button);
         ItemDrop.ItemData item = _container.GetInventory().GetItemAt(buttonPos.x, buttonPos.y);
         InventoryGrid.Modifier modifier = InventoryGrid.Modifier.Select;
         InventoryGrid containerGrid = InventoryGui.instance.m_containerGrid;
@@ -235,7 +235,7 @@ public class SkyheimAltarPanel: MonoBehaviour {
         UpdateGui();
     }
 
-    private void OnSelected(InventoryGrid grid, ItemDrop.ItemData data, Vector2i i, InventoryGrid.Modifier modifier)
+    private void OnSelected(InventoryGrid grid, ItemDrop.ItemData data, Vector2i pos, InventoryGrid.Modifier modifier)
     {
         // The player grid fires even while the panel is hidden.
         if (gameObject.activeSelf) {
@@ -244,8 +244,8 @@ public class SkyheimAltarPanel: MonoBehaviour {
         }
     }
 
-    private Vector2i GetButtonPos(GameObject gameObject) {
-        if (_leftSlot.gameObject == gameObject) {
+    private Vector2i GetButtonPos(GameObject button) {
+        if (_leftSlot.gameObject == button) {
             return _leftSlot.Position;
         }
         // Any element that is not the left slot is treated as the right one.

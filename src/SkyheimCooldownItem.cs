@@ -23,9 +23,9 @@ public class SkyheimCooldownItem : MonoBehaviour
         {
             var count = inventoryGrid.m_elements.Count;
             var width = inventoryGrid.m_width;
-            var height = count / width;
+            var row = count / width;
             // x is count modulo width. With width 8 and count 10, the slot is (2, 1).
-            Location = new Vector2i(count - height * width, height);
+            Location = new Vector2i(count - row * width, row);
             return;
         }
 

@@ -55,15 +55,15 @@ public class SkyheimPieceData : MonoBehaviour, ISerializationCallbackReceiver
         {
             piece.m_placeEffect = template.m_placeEffect;
             
-            WearNTear wNt = piece.GetComponent<WearNTear>();
-            if (wNt)
+            WearNTear wearNTear = piece.GetComponent<WearNTear>();
+            if (wearNTear)
             {
-                WearNTear template_wNt = template.GetComponent<WearNTear>();
-                if (template_wNt is { })
+                WearNTear templateWearNTear = template.GetComponent<WearNTear>();
+                if (templateWearNTear is { })
                 {
-                    wNt.m_hitEffect = template_wNt.m_hitEffect;
-                    wNt.m_destroyedEffect = template_wNt.m_destroyedEffect;
-                    wNt.m_switchEffect = template_wNt.m_switchEffect;
+                    wearNTear.m_hitEffect = templateWearNTear.m_hitEffect;
+                    wearNTear.m_destroyedEffect = templateWearNTear.m_destroyedEffect;
+                    wearNTear.m_switchEffect = templateWearNTear.m_switchEffect;
                 }
             }
         }

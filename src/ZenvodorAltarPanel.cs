@@ -88,9 +88,9 @@ public class ZenvodorAltarPanel : MonoBehaviour {
                 inventoryGui.m_firstContainerUpdate = false;
             }
 
-            float num = inventoryGui.m_autoCloseDistance;
+            float maxDistance = inventoryGui.m_autoCloseDistance;
             // This mirrors the auto-close by distance that the stock container patch skips.
-            if (Vector3.Distance(_container.transform.position, Player.m_localPlayer.transform.position) > num)
+            if (Vector3.Distance(_container.transform.position, Player.m_localPlayer.transform.position) > maxDistance)
                 Close();
         }
 
@@ -195,16 +195,16 @@ public class ZenvodorAltarPanel : MonoBehaviour {
         UpdateGui();
     }
 
-    private void OnSelected(InventoryGrid grid, ItemDrop.ItemData data, Vector2i i, InventoryGrid.Modifier modifier) {
+    private void OnSelected(InventoryGrid grid, ItemDrop.ItemData data, Vector2i pos, InventoryGrid.Modifier modifier) {
         if (gameObject.activeSelf) {
             CheckRevisionChanged();
             UpdateGui();
         }
     }
 
-    private Vector2i GetButtonPos(GameObject gameObject) {
+    private Vector2i GetButtonPos(GameObject button) {
         // Any object that is not the left slot counts as the right slot.
-        if (_leftSlot.m_go == gameObject)
+        if (_leftSlot.m_go == button)
             return _leftSlot.m_pos;
         return _rightSlot.m_pos;
     }

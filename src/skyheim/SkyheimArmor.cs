@@ -117,10 +117,10 @@ namespace skyheim
                 var details = new StringBuilder("\n\n");
                 details.AppendLine(SkyheimPlugin.L("$sh_armor_eitr_imbued"));
                 details.AppendLine(SkyheimPlugin.L("$sh_armor_mod_eitr_max", eitrMod));
-                var eitrRegenHunderds = CommonUtils.Get<float>(__instance.m_customData, "sh_mod_eitr_regen", 0f);
-                if (eitrRegenHunderds > 0)
+                var eitrRegenModifier = CommonUtils.Get<float>(__instance.m_customData, "sh_mod_eitr_regen", 0f);
+                if (eitrRegenModifier > 0)
                 {
-                    details.AppendLine(SkyheimPlugin.L("$sh_armor_mod_eitr_regen", (int)(eitrRegenHunderds*100f)));
+                    details.AppendLine(SkyheimPlugin.L("$sh_armor_mod_eitr_regen", (int)(eitrRegenModifier*100f)));
                 }
                 var armorModifier = CommonUtils.Get<float>(__instance.m_customData, "sh_mod_armor", 0f);
                 if (armorModifier > 0)

@@ -93,8 +93,8 @@ namespace skyheim
                 foreach (var item in _updateables)
                 {
                     // Location holds grid coordinates. Hotbar slots use row 0.
-                    var item_itemData = inventory.GetItemAt(item.Location.x, item.Location.y);
-                    var itemData = CommonUtils.GetItemComponent<SkyheimItemData>(item_itemData);
+                    var slotItem = inventory.GetItemAt(item.Location.x, item.Location.y);
+                    var itemData = CommonUtils.GetItemComponent<SkyheimItemData>(slotItem);
                     if (itemData != null && itemData.Cooldown > 0)
                     {
                         var duration = GetCooldown(itemData.name);

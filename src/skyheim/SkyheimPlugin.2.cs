@@ -146,7 +146,7 @@ namespace skyheim
             }
         }
         
-        public void OnSceneAwake(ZNetScene a)
+        public void OnSceneAwake(ZNetScene scene)
         {
             ApplyDropModifiers();
         }

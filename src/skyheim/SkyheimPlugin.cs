@@ -65,7 +65,7 @@ namespace skyheim
             _harmony?.UnpatchAll(_harmony.Id);
         }
 
-        private void OnSceneAwake(ZNetScene a)
+        private void OnSceneAwake(ZNetScene scene)
         {
             ApplyDropModifiers();
         }

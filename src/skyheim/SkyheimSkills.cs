@@ -47,9 +47,9 @@ namespace skyheim
         /// The enum is converted to int first because a custom enum cannot be cast straight to
         /// Skills.SkillType.
         /// </summary>
-        private static void SetSkillType<T>(ItemDrop itemDrop, T skill_type) where T : System.IConvertible
+        private static void SetSkillType<T>(ItemDrop itemDrop, T skillType) where T : System.IConvertible
         {
-            int skill = System.Convert.ToInt32(skill_type);
+            int skill = System.Convert.ToInt32(skillType);
 
             itemDrop.m_itemData.m_shared.m_skillType = (Skills.SkillType)skill;
 
@@ -141,17 +141,17 @@ namespace skyheim
             var skill = GetSkill(name);
             if (skill != null)
             {
-                var skill2 = __instance.GetSkill(skill.m_skill);
+                var playerSkill = __instance.GetSkill(skill.m_skill);
                 // Kept within the game's 0 to 100 range.
-                skill2.m_level = Mathf.Clamp(skill2.m_level + value, 0f, 100f);
+                playerSkill.m_level = Mathf.Clamp(playerSkill.m_level + value, 0f, 100f);
                 if (__instance.m_useSkillCap)
                 {
                     __instance.RebalanceSkills(skill.m_skill);
                 }
 
-                string message = string.Format("Skill increased {0}: {1}", skill2.m_info.m_skill, (int)skill2.m_level);
-                __instance.m_player.Message(MessageHud.MessageType.TopLeft, message, 0, skill2.m_info.m_icon);
-                Console.instance.Print(string.Format("Skill {0} = {1}", name, skill2.m_level));
+                string message = string.Format("Skill increased {0}: {1}", playerSkill.m_info.m_skill, (int)playerSkill.m_level);
+                __instance.m_player.Message(MessageHud.MessageType.TopLeft, message, 0, playerSkill.m_info.m_icon);
+                Console.instance.Print(string.Format("Skill {0} = {1}", name, playerSkill.m_level));
                 // Returning false skips the game's version, which would not recognise these names.
                 return false;
             }
