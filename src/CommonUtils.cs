@@ -140,9 +140,8 @@ public static class CommonUtils
         // serialize c# class
         if (t.IsClass && !(obj is string))
         {
-            Type type = obj.GetType();
             JSONClass cls = new JSONClass();
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+            foreach (FieldInfo field in t.GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
                 cls.Add(field.Name, CommonUtils.ToJSON(field.GetValue(obj)));
             }

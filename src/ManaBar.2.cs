@@ -36,7 +36,7 @@ public class ManaBar : MonoBehaviour {
     public void UpdateMana(Hud hud, float mana, float maxMana) {
         // This hides the original bar object; only the resizable second bar is shown.
         this._manaBar.SetActive(false);
-        this._manaAnimator.SetBool("Visible", (double)mana < (double)maxMana);
+        this._manaAnimator.SetBool("Visible", mana < maxMana);
         // The width grows with max mana: 25 maximum gives 32 pixels, and 100 gives 128.
         this.SetManaBarSize(maxMana / 25f * 32f);
         var rectTransform = this._manaBar2Root.transform as RectTransform;

@@ -47,13 +47,13 @@ public class ManaBar : MonoBehaviour {
         // The bar is 32 px wide per 25 max mana, so 100 max gives 128 px of fill inside a 144 px
         // root.
         SetManaBarSize(maxMana / 25f * 32f);
-        RectTransform transform = ((Component)_manaBar2Root).transform as RectTransform;
+        RectTransform rectTransform = _manaBar2Root.transform as RectTransform;
         // Raised above the build and ship HUDs so it doesn't overlap them.
         if (hud.m_buildHud.activeSelf || hud.m_shipHudRoot.activeSelf) {
-            transform.anchoredPosition = new Vector2(0f, 158f);
+            rectTransform.anchoredPosition = new Vector2(0f, 158f);
         }
         else {
-            transform.anchoredPosition = new Vector2(0f, 98f);
+            rectTransform.anchoredPosition = new Vector2(0f, 98f);
         }
         _manaBar2Slow.SetValue(mana / maxMana);
         _manaBar2Fast.SetValue(mana / maxMana);

@@ -75,7 +75,7 @@ public class SE_Barkskin : StatusEffect {
     public override string GetTooltipString()
     {
         string duration = GetTimeString(m_ttl);
-        string detailedDesc = $"{SkyheimPlugin.L("$sh_se_rune_barskin_desc_detailed", _armorModifier, _staminaMultiplier * 100, duration)}";
+        string detailedDesc = SkyheimPlugin.L("$sh_se_rune_barskin_desc_detailed", _armorModifier, _staminaMultiplier * 100, duration);
         return m_tooltip + "\n" + detailedDesc;
     }
 

@@ -40,7 +40,7 @@ public class SE_Heal : SE_Stats {
         // Rounded up so the tooltip never shows less than the full amount.
         int totalHealed = Mathf.CeilToInt(m_healthOverTimeTickHP * m_healthOverTimeTicks);
         string duration = GetTimeString(m_ttl);
-        string detailedDesc = $"{SkyheimPlugin.L("$sh_se_rune_heal_desc_detailed", totalHealed, duration)}";
+        string detailedDesc = SkyheimPlugin.L("$sh_se_rune_heal_desc_detailed", totalHealed, duration);
         return m_tooltip + "\n" + detailedDesc;
     }
 }

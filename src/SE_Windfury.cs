@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Melee hits have a chance to land the same hit a second time, with an on-hit effect.
 /// </summary>
-[CreateAssetMenuAttribute(menuName = "Skyheim/SE/Windfury")]
+[CreateAssetMenu(menuName = "Skyheim/SE/Windfury")]
 public class SE_Windfury : StatusEffect {
     [Header("SE_Windfury")]
     [SerializeField]
@@ -34,8 +34,8 @@ public class SE_Windfury : StatusEffect {
     public override string GetTooltipString()
     {
         // Shown as a whole percent: 0.25 shows as 25.
-        float totalProc = (Mathf.Round(_currentProcChance * 100));
-        string detailedDesc = $"{SkyheimPlugin.L("$sh_se_rune_windfury_desc_detailed", totalProc)}";
+        float totalProc = Mathf.Round(_currentProcChance * 100);
+        string detailedDesc = SkyheimPlugin.L("$sh_se_rune_windfury_desc_detailed", totalProc);
         return m_tooltip + "\n" + detailedDesc;
     }
 

@@ -74,7 +74,6 @@ public class SkyheimAltar: MonoBehaviour {
     private void Save() {
         if (!NetValidate) return;
 
-        bool isOwner = _nview.IsOwner();
         ZDO zdo = _nview.GetZDO();
       
         if (zdo != null) {

@@ -48,7 +48,7 @@ public class SkyheimAttackGlacialSpike : SkyheimAttack
         _spawnEffects.Create(player.transform.position, player.transform.rotation);
 
         // Each burst gets a random offset in [-_attackOffset, _attackOffset] so spikes spread out.
-        var offset = UnityEngine.Random.Range(-(this._attackOffset), (this._attackOffset));
+        var offset = UnityEngine.Random.Range(-_attackOffset, _attackOffset);
         attack.m_attackOffset = offset;
         return true;
     }

@@ -44,7 +44,7 @@ public class ZenvodorAltar : MonoBehaviour {
             return s_tuning;
         }
     }
-    private bool NetValidate => _nview != null ? true : false;
+    private bool NetValidate => _nview != null;
 
     private ZNetView _nview;
 

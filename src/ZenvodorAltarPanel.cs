@@ -137,7 +137,7 @@ public class ZenvodorAltarPanel : MonoBehaviour {
                 if (item.m_durability <= 0f) {
                     element.m_durability.SetValue(1f);
                     // Broken items blink red at about 1.6 Hz.
-                    element.m_durability.SetColor(((Mathf.Sin(Time.time * 10f) > 0f) ? Color.red : new Color(0f, 0f, 0f, 0f)));
+                    element.m_durability.SetColor(Mathf.Sin(Time.time * 10f) > 0f ? Color.red : new Color(0f, 0f, 0f, 0f));
                 } else {
                     element.m_durability.SetValue(item.GetDurabilityPercentage());
                     element.m_durability.ResetColor();
@@ -174,7 +174,7 @@ public class ZenvodorAltarPanel : MonoBehaviour {
     }
     private void CheckRevisionChanged() {
         // A change to the container while the panel is open cancels a running ritual.
-        if ((ulong)_container.m_lastRevision != (ulong)_containerRevision) {
+        if (_container.m_lastRevision != _containerRevision) {
             _containerRevision = _container.m_lastRevision;
             _altar.CancelProcess();
         }
