@@ -179,10 +179,10 @@ namespace skyheim
         {
             if (attacker && attacker.IsPlayer())
             {
-                var thrownWeapon = ((Player)attacker).GetCurrentWeapon().m_dropPrefab;
-                if (thrownWeapon != null)
+                var weaponPrefab = ((Player)attacker).GetCurrentWeapon().m_dropPrefab;
+                if (weaponPrefab != null)
                 {
-                    var itemData = thrownWeapon.GetComponent<SkyheimItemData>();
+                    var itemData = weaponPrefab.GetComponent<SkyheimItemData>();
                     if (itemData != null && itemData.Beneficial)
                     {
                         // item is beneficial - do not link attack source to attacker
